@@ -10,6 +10,7 @@ using DocumentFormat.OpenXml.Wordprocessing;
 using Microsoft.Win32;
 using OfficeOpenXml;
 using OfficeOpenXml.Style;
+using FontSize = DocumentFormat.OpenXml.Wordprocessing.FontSize;
 
 namespace ChinesePinyinConverter.ViewModels
 {

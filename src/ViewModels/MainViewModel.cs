@@ -57,9 +57,6 @@ namespace ChinesePinyinConverter.ViewModels
             ExportToExcelCommand = new RelayCommand(ExportToExcel);
             ExportToWordCommand = new RelayCommand(ExportToWord);
             
-            // 设置EPPlus许可证
-            ExcelPackage.LicenseContext = OfficeOpenXml.LicenseContext.Commercial;
-            
             // 初始化选项集合
             ConvertModeOptions = new ObservableCollection<string>
             {
