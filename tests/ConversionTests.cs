@@ -1,3 +1,4 @@
+using System;
 using ChinesePinyinConverter.ViewModels;
 using Xunit;
 
@@ -8,12 +9,61 @@ namespace ChinesePinyinConverter.Tests
     /// </summary>
     public class ConversionTests
     {
+        /// <summary>
+        /// 如窗口一样先选择选项，再输入文字
+        /// </summary>
+        internal static MainViewModel Converted(string input, string mode = "带声调", string format = "标准格式", string letterCase = "小写", bool polyphone = false)
+        {
+            var viewModel = new MainViewModel
+            {
+                SelectedConvertMode = mode,
+                SelectedOutputFormat = format,
+                FirstLetterCase = letterCase,
+                SupportPolyphone = polyphone
+            };
+            viewModel.InputText = input;
+            return viewModel;
+        }
+
         [Fact]
         public void ToneMarksInStandardLayout()
         {
             var viewModel = new MainViewModel { InputText = "你好" };
 
             Assert.Equal("nǐ hǎo", viewModel.OutputText);
+        }
+
+        [Fact]
+        public void StandardLayoutPlacesMarksAndKeepsLineBreaks()
+        {
+            Assert.Equal("jiù lǜ xióng" + Environment.NewLine + "nǐ", Converted("就绿熊\n你").OutputText);
+        }
+
+        [Fact]
+        public void ToneNumbersFollowThePlainLetter()
+        {
+            Assert.Equal("ni3 ha3o", Converted("你好", "声调数字").OutputText);
+        }
+
+        [Fact]
+        public void TonePlacementRule()
+        {
+            // iu, ui, iong, ou, üe
+            Assert.Equal("liu4 gui4 xio2ng zo3u lve4", Converted("六贵熊走略", "声调数字").OutputText);
+        }
+
+        [Fact]
+        public void AlignedLayoutsMarkV()
+        {
+            Assert.Equal("就\t绿\t熊" + Environment.NewLine + "jiù\tlǜ\txióng", Converted("就绿熊", format: "文字在上").OutputText);
+            Assert.Equal("jiu4\tlv4\txio2ng" + Environment.NewLine + "就\t绿\t熊", Converted("就绿熊", "声调数字", "文字在下").OutputText);
+        }
+
+        [Fact]
+        public void UpperCaseInitialsInTextBeforeAndAfter()
+        {
+            Assert.Equal("你(N) 好(H)", Converted("你好", "首字母", "文字在前", "大写").OutputText);
+            Assert.Equal("N(你) H(好)", Converted("你好", "首字母", "文字在后", "大写").OutputText);
         }
     }
 }

@@ -49,7 +49,7 @@ namespace ChinesePinyinConverter.Models
             // 按换行符分割文本
             var lines = chinese.Split(new[] { "\r\n", "\r", "\n" }, StringSplitOptions.None);
             // Blank lines are kept as empty entries, so the output has as many lines as the input.
-            // Every line ending comes back as "\n".
+            // Every line ending comes back as Environment.NewLine, which the exports split on.
             var pinyinLines = new List<string>();
 
             foreach (var line in lines)
@@ -85,7 +85,7 @@ namespace ChinesePinyinConverter.Models
             }
 
             // 不同行的拼音用换行符分隔
-            return string.Join("\n", pinyinLines);
+            return string.Join(Environment.NewLine, pinyinLines);
         }
 
         /// <summary>
@@ -109,8 +109,9 @@ namespace ChinesePinyinConverter.Models
         /// <param name="withTone">是否带声调</param>
         /// <param name="polyphone">是否处理多音字</param>
         /// <param name="isFirstLetter">是否只返回首字母</param>
+        /// <param name="firstLetterCase">首字母大小写（大写/小写）</param>
         /// <returns>汉字拼音格式文本</returns>
-        public string GetChineseWithPinyin(string chinese, bool withTone = true, bool polyphone = false, bool isFirstLetter = false)
+        public string GetChineseWithPinyin(string chinese, bool withTone = true, bool polyphone = false, bool isFirstLetter = false, string firstLetterCase = "小写")
         {
             if (string.IsNullOrEmpty(chinese))
             {
@@ -122,12 +123,12 @@ namespace ChinesePinyinConverter.Models
             {
                 if (IsChineseChar(c))
                 {
-                    var pinyin = GetPinyinForChar(c, withTone, polyphone, isFirstLetter);
+                    var pinyin = GetPinyinForChar(c, withTone, polyphone, isFirstLetter, firstLetterCase);
                     if (!string.IsNullOrEmpty(pinyin))
                     {
                         // Every converted character gets a trailing space. The final Trim removes
                         // the last one, along with any leading or trailing whitespace of the
-                        // input. First letters always use the default lowercase here.
+                        // input.
                         result.AppendFormat("{0}({1}) ", c, pinyin);
                     }
                 }
@@ -146,8 +147,9 @@ namespace ChinesePinyinConverter.Models
         /// <param name="withTone">是否带声调</param>
         /// <param name="polyphone">是否处理多音字</param>
         /// <param name="isFirstLetter">是否只返回首字母</param>
+        /// <param name="firstLetterCase">首字母大小写（大写/小写）</param>
         /// <returns>带有拼音的汉字格式文本</returns>
-        public string GetPinyinWithChinese(string chinese, bool withTone = true, bool polyphone = false, bool isFirstLetter = false)
+        public string GetPinyinWithChinese(string chinese, bool withTone = true, bool polyphone = false, bool isFirstLetter = false, string firstLetterCase = "小写")
         {
             if (string.IsNullOrEmpty(chinese))
             {
@@ -159,7 +161,7 @@ namespace ChinesePinyinConverter.Models
             {
                 if (IsChineseChar(c))
                 {
-                    var pinyin = GetPinyinForChar(c, withTone, polyphone, isFirstLetter);
+                    var pinyin = GetPinyinForChar(c, withTone, polyphone, isFirstLetter, firstLetterCase);
                     if (!string.IsNullOrEmpty(pinyin))
                     {
                         result.AppendFormat("{0}({1}) ", pinyin, c);
@@ -353,7 +355,7 @@ namespace ChinesePinyinConverter.Models
 
         /// <summary>
         /// 找到拼音中需要添加声调的元音字母
-        /// 规则：a > e > i > o > u > ü
+        /// 规则：a > e > ou 中的 o > 最后一个元音（ü 写作 v）
         /// </summary>
         /// <param name="pinyin">不带声调的拼音</param>
         /// <returns>需要添加声调的元音字母，如果没有则返回'\0'</returns>
@@ -366,13 +368,14 @@ namespace ChinesePinyinConverter.Models
 
             // 按优先级查找元音字母
             if (pinyin.Contains('a')) return 'a';
-            // The vowels are checked in this fixed order and the first one found wins, wherever it
-            // sits in the syllable.
+            // a wins, then e, then the o of ou. Otherwise the last vowel takes the mark, so "gui"
+            // marks i and "liu" marks u.
             if (pinyin.Contains('e')) return 'e';
-            if (pinyin.Contains('i')) return 'i';
-            if (pinyin.Contains('o')) return 'o';
-            if (pinyin.Contains('u')) return 'u';
-            if (pinyin.Contains('v')) return 'v'; // 使用v代表ü
+            if (pinyin.Contains("ou")) return 'o';
+            for (int i = pinyin.Length - 1; i >= 0; i--)
+            {
+                if ("iouv".Contains(pinyin[i])) return pinyin[i]; // 使用v代表ü
+            }
 
             return '\0'; // 没有找到元音
         }
@@ -405,10 +408,11 @@ namespace ChinesePinyinConverter.Models
                     case 'ǜ': result.Append('v'); break;
                     default: 
                         // Digits and any non-letter, such as an apostrophe or a space, are
-                        // dropped, and letters are lowercased. For example, "Lü3" becomes "lv".
+                        // dropped, and letters are lowercased. A marked letter gives its plain
+                        // letter, so "Lü3" becomes "lv" and "hǎo" becomes "hao".
                         if (char.IsLetter(c))
                         {
-                            result.Append(char.ToLower(c));
+                            result.Append(char.ToLower(c.ToString().Normalize(System.Text.NormalizationForm.FormD)[0]));
                         }
                         break;
                 }

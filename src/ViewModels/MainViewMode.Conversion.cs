@@ -55,19 +55,19 @@ namespace ChinesePinyinConverter.ViewModels
         private string GetFormattedPinyin(bool withTone)
         {
             string result = "";
-            // Separator and FirstLetterCase are passed on only in the standard layout. The aligned
-            // layouts read FirstLetterCase inside GetPinyinForChar.
+            // Separator is passed on only in the standard layout. The aligned layouts read
+            // FirstLetterCase inside GetPinyinForChar.
             bool isFirstLetter = SelectedConvertMode == "首字母";
             
             // 根据输出格式选择不同的转换方式
             switch (SelectedOutputFormat)
             {
                 case "文字在前":
-                    result = _pinyinConverter.GetChineseWithPinyin(_inputText, withTone, SupportPolyphone, isFirstLetter);
+                    result = _pinyinConverter.GetChineseWithPinyin(_inputText, withTone, SupportPolyphone, isFirstLetter, FirstLetterCase);
                     break;
                 
                 case "文字在后":
-                    result = _pinyinConverter.GetPinyinWithChinese(_inputText, withTone, SupportPolyphone, isFirstLetter);
+                    result = _pinyinConverter.GetPinyinWithChinese(_inputText, withTone, SupportPolyphone, isFirstLetter, FirstLetterCase);
                     break;
                 
                 case "文字在上":
@@ -293,7 +293,7 @@ namespace ChinesePinyinConverter.ViewModels
             for (int i = pinyin.Length - 1; i >= 0; i--)
             {
                 char c = pinyin[i];
-                if ("aeiouü".Contains(c))
+                if ("aeiouvü".Contains(c))
                 {
                     return c == 'ü' ? 'v' : c;
                 }
