@@ -146,10 +146,10 @@ namespace ChinesePinyinConverter.ViewModels
                 }
                 
                 // 将当前对处理为一组，列应保持对齐
-                string[] topChars = topLine.Split(new[] { '\t' }, StringSplitOptions.RemoveEmptyEntries);
-                // Cells are tab-separated. Columns beyond the shorter of the two lines are not
-                // written.
-                string[] bottomChars = bottomLine.Split(new[] { '\t' }, StringSplitOptions.RemoveEmptyEntries);
+                string[] topChars = topLine.Split(new[] { '\t' }, StringSplitOptions.None);
+                // Cells are tab-separated, and both rows are built cell for cell. Empty cells, such
+                // as the pinyin of punctuation, are kept so each pinyin stays under its character.
+                string[] bottomChars = bottomLine.Split(new[] { '\t' }, StringSplitOptions.None);
                 
                 // 确保列数匹配
                 int columns = Math.Min(topChars.Length, bottomChars.Length);
