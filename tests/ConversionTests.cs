@@ -34,6 +34,72 @@ namespace ChinesePinyinConverter.Tests
         }
 
         [Fact]
+        public void ChosenSeparatorJoinsSyllables()
+        {
+            var viewModel = Converted("你好");
+
+            viewModel.Separator = "-";
+
+            Assert.Equal("nǐ-hǎo", viewModel.OutputText);
+        }
+
+        [Fact]
+        public void BlankInputClearsTheOutput()
+        {
+            var viewModel = Converted("你好");
+
+            viewModel.InputText = " \n\t";
+
+            Assert.Equal("", viewModel.OutputText);
+        }
+
+        [Fact]
+        public void ClearCommandEmptiesInputAndOutput()
+        {
+            var viewModel = Converted("你好");
+
+            viewModel.ClearCommand.Execute(null);
+
+            Assert.Equal("", viewModel.InputText);
+            Assert.Equal("", viewModel.OutputText);
+        }
+
+        [Fact]
+        public void WithoutTones()
+        {
+            Assert.Equal("ni hao", Converted("你好", "不带声调").OutputText);
+        }
+
+        [Fact]
+        public void FirstLettersInStandardLayout()
+        {
+            Assert.Equal("n h", Converted("你好", "首字母").OutputText);
+            Assert.Equal("N H", Converted("你好", "首字母", letterCase: "大写").OutputText);
+        }
+
+        [Fact]
+        public void TextBeforeAndAfterLayouts()
+        {
+            Assert.Equal("你(nǐ) 好(hǎo)", Converted("你好", format: "文字在前").OutputText);
+            Assert.Equal("nǐ(你) hǎo(好)", Converted("你好", format: "文字在后").OutputText);
+        }
+
+        [Fact]
+        public void AlignedLayoutBreaksAfterPunctuationAndDropsBlankLines()
+        {
+            var rows = Converted("你好， 世界\r\n\r\n中", format: "文字在上").OutputText.Split(Environment.NewLine);
+
+            Assert.Equal(new[] { "你\t好\t，", "nǐ\thǎo\t", "世\t界", "shì\tjiè", "中", "zhōng" }, rows);
+        }
+
+        [Fact]
+        public void PolyphonesShowEveryReadingBetweenMarkers()
+        {
+            Assert.Equal("nǐ @@hǎo,hào##", Converted("你好", polyphone: true).OutputText);
+            Assert.Equal("@@z,c##", Converted("长", "首字母", polyphone: true).OutputText);
+        }
+
+        [Fact]
         public void StandardLayoutPlacesMarksAndKeepsLineBreaks()
         {
             Assert.Equal("jiù lǜ xióng" + Environment.NewLine + "nǐ", Converted("就绿熊\n你").OutputText);
