@@ -105,5 +105,41 @@ namespace ChinesePinyinConverter.Tests
             Assert.All(paragraphs[0].Descendants<Run>(), run => Assert.Equal("20", run.RunProperties!.FontSize!.Val!.Value));
             Assert.All(paragraphs[1].Descendants<Run>(), run => Assert.Equal("28", run.RunProperties!.FontSize!.Val!.Value));
         }
+
+        [Fact]
+        public void ExcelAlignedRowsStayPairedAfterLonePunctuation()
+        {
+            var viewModel = Converted("什么？！\n再见", format: "文字在下");
+
+            var worksheet = ExportToWorksheet(viewModel, "ExportAlignedTextToExcel", viewModel.OutputText, "文字在下");
+
+            Assert.Equal(new[] { "", "！", "zài", "再" }, new[] { 3, 4, 5, 6 }.Select(row => worksheet.Cells[row, 1].Text));
+            Assert.Equal(new[] { "jiàn", "见" }, new[] { 5, 6 }.Select(row => worksheet.Cells[row, 2].Text));
+        }
+
+        [Fact]
+        public void WordAlignedRowsStayPairedAfterLonePunctuation()
+        {
+            var viewModel = Converted("什么？！\n再见", format: "文字在下");
+
+            var body = ExportToWord(path => viewModel.ExportAlignedTextToWord(path, viewModel.InputText));
+
+            var paragraphs = body.Elements<Paragraph>().ToList();
+            Assert.Equal(new[] { "", "！", "zài\tjiàn", "再\t见" }, paragraphs.Skip(2).Take(4).Select(paragraph => paragraph.InnerText));
+            Assert.Equal(new[] { "28", "20", "28" }, new[] { 3, 4, 5 }.Select(index => paragraphs[index].Descendants<Run>().First().RunProperties!.FontSize!.Val!.Value));
+        }
+
+        [Theory]
+        [InlineData("首字母", "文字在上", "中国\n你好", "中\t国|Z\tG|你\t好|N\tH")]
+        [InlineData("声调数字", "文字在下", "中国", "zho1ng\tguo2|中\t国")]
+        public void WordAlignedLayoutFollowsThePreviewMode(string mode, string format, string input, string expected)
+        {
+            var viewModel = Converted(input, mode, format, "大写");
+
+            var body = ExportToWord(path => viewModel.ExportAlignedTextToWord(path, viewModel.InputText));
+
+            Assert.Equal(expected.Split('|'), body.Elements<Paragraph>().Select(paragraph => paragraph.InnerText));
+            Assert.Equal(expected.Split('|'), viewModel.OutputText.Split(Environment.NewLine));
+        }
     }
 }

@@ -52,8 +52,10 @@ namespace ChinesePinyinConverter.ViewModels
                             text, 
                             withTone, 
                             SupportPolyphone, 
-                            SelectedOutputFormat == "文字在上"
+                            SelectedOutputFormat == "文字在上",
+                            SelectedConvertMode == "首字母"
                         );
+                        if (SelectedConvertMode == "声调数字") formattedText = ConvertToneMarksToNumbers(formattedText);
                         
                         ExportAlignedTextToExcel(worksheet, formattedText, SelectedOutputFormat);
                     }
@@ -114,7 +116,9 @@ namespace ChinesePinyinConverter.ViewModels
         private void ExportAlignedTextToExcel(ExcelWorksheet worksheet, string formattedText, string outputFormat)
         {
             // 将格式化后的文本分割为行
-            string[] lines = formattedText.Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
+            // Empty lines are kept, such as the pinyin row of a piece made only of punctuation, so
+            // every row stays in its pair.
+            string[] lines = formattedText.Split(new[] { Environment.NewLine }, StringSplitOptions.None);
             
             // 起始行
             int startRow = 1;
@@ -394,10 +398,11 @@ namespace ChinesePinyinConverter.ViewModels
                 bool isTextAbove = SelectedOutputFormat == "文字在上";
                 
                 // 创建格式化后的文本
-                string formattedText = FormatAlignedText(originalText, withTone, SupportPolyphone, isTextAbove);
+                string formattedText = FormatAlignedText(originalText, withTone, SupportPolyphone, isTextAbove, SelectedConvertMode == "首字母");
+                if (SelectedConvertMode == "声调数字") formattedText = ConvertToneMarksToNumbers(formattedText);
 
                 // 将格式化后的文本分割为行
-                string[] lines = formattedText.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
+                string[] lines = formattedText.Split(new[] { Environment.NewLine }, StringSplitOptions.None);
                 
                 // 直接创建段落并添加文本内容
                 for (int lineIdx = 0; lineIdx < lines.Length; lineIdx++)
@@ -407,8 +412,8 @@ namespace ChinesePinyinConverter.ViewModels
                     // 空行添加空段落
                     if (string.IsNullOrWhiteSpace(line))
                     {
-                        // Reached only for whitespace-only lines such as a line of tabs, since the
-                        // split already removed empty lines.
+                        // Empty lines are kept by the split, such as the pinyin row of a piece made
+                        // only of punctuation, so the row parity below holds.
                         body.AppendChild(new DocumentFormat.OpenXml.Wordprocessing.Paragraph());
                         continue;
                     }
@@ -421,9 +426,8 @@ namespace ChinesePinyinConverter.ViewModels
                     // 文字在上模式：偶数行是表意文字，奇数行是拼音
                     // 文字在下模式：偶数行是拼音，奇数行是表意文字
                     bool isPinyinLine = lineIdx % 2 == 0;
-                    // Parity is counted over the lines left after empty ones are removed, so the
-                    // layout must yield exactly two lines per block. In 文字在上, index 0 is the
-                    // character line.
+                    // Parity is counted over all lines, empty ones included, and the layout yields
+                    // exactly two lines per block. In 文字在上, index 0 is the character line.
                     if (isTextAbove) isPinyinLine = !isPinyinLine;
                     
                     // 处理当前行中的高亮标记
