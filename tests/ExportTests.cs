@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using ChinesePinyinConverter.ViewModels;
 using DocumentFormat.OpenXml.Packaging;
+using DocumentFormat.OpenXml.Validation;
 using DocumentFormat.OpenXml.Wordprocessing;
 using OfficeOpenXml;
 using Xunit;
@@ -39,6 +40,7 @@ namespace ChinesePinyinConverter.Tests
             {
                 export(path);
                 using var document = WordprocessingDocument.Open(path, false);
+                Assert.Empty(new OpenXmlValidator().Validate(document));
                 return (Body)document.MainDocumentPart!.Document!.Body!.CloneNode(true);
             }
             finally
@@ -102,6 +104,7 @@ namespace ChinesePinyinConverter.Tests
                 .Where(run => run.RunProperties!.Highlight != null).Select(run => run.InnerText));
             Assert.Equal("nǐ\thǎo\thào", paragraphs[0].InnerText);
             Assert.Equal("你\t好\t好", paragraphs[1].InnerText);
+            Assert.All(body.Descendants<Text>(), text => Assert.Equal(DocumentFormat.OpenXml.SpaceProcessingModeValues.Preserve, text.Space!.Value));
             Assert.All(paragraphs[0].Descendants<Run>(), run => Assert.Equal("20", run.RunProperties!.FontSize!.Val!.Value));
             Assert.All(paragraphs[1].Descendants<Run>(), run => Assert.Equal("28", run.RunProperties!.FontSize!.Val!.Value));
         }

@@ -51,12 +51,15 @@ namespace ChinesePinyinConverter.Tests
         }
 
         [Fact]
-        public void ToneNumberToMarkDropsNeutralOrMissingDigits()
+        public void ToneNumberToMarkDropsNeutralOrMissingDigitsAndMarksU()
         {
             Assert.Equal("wǒ men", Converted("我们").OutputText);
             Assert.Equal("ma", CallPrivate("ConvertToneNumberToMark", "ma5"));
             Assert.Equal("ma", CallPrivate("ConvertToneNumberToMark", "ma"));
             Assert.Equal("ng", CallPrivate("ConvertToneNumberToMark", "ng2"));
+            Assert.Equal("nǚ", CallPrivate("ConvertToneNumberToMark", "nü3"));
+            Assert.Equal("nǚ", typeof(PinyinConverter).GetMethod("ConvertToneNumberToMark", BindingFlags.NonPublic | BindingFlags.Instance)!
+                .Invoke(new PinyinConverter(), new object[] { "nü3" }));
         }
 
         [Fact]

@@ -20,7 +20,8 @@ namespace ChinesePinyinConverter.Models
             { 'i', "iīíǐì" },
             { 'o', "oōóǒò" },
             { 'u', "uūúǔù" },
-            { 'v', "üǖǘǚǜ" }
+            { 'v', "üǖǘǚǜ" },
+            { 'ü', "üǖǘǚǜ" }
         };
 
         public PinyinConverter()
@@ -355,7 +356,7 @@ namespace ChinesePinyinConverter.Models
 
         /// <summary>
         /// 找到拼音中需要添加声调的元音字母
-        /// 规则：a > e > ou 中的 o > 最后一个元音（ü 写作 v）
+        /// 规则：a > e > ou 中的 o > 最后一个元音（ü 或写作 v）
         /// </summary>
         /// <param name="pinyin">不带声调的拼音</param>
         /// <returns>需要添加声调的元音字母，如果没有则返回'\0'</returns>
@@ -374,7 +375,7 @@ namespace ChinesePinyinConverter.Models
             if (pinyin.Contains("ou")) return 'o';
             for (int i = pinyin.Length - 1; i >= 0; i--)
             {
-                if ("iouv".Contains(pinyin[i])) return pinyin[i]; // 使用v代表ü
+                if ("iouvü".Contains(pinyin[i])) return pinyin[i]; // 使用v或ü
             }
 
             return '\0'; // 没有找到元音

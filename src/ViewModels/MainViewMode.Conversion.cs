@@ -266,7 +266,8 @@ namespace ChinesePinyinConverter.ViewModels
                 { 'i', "iīíǐì" },
                 { 'o', "oōóǒò" },
                 { 'u', "uūúǔù" },
-                { 'v', "üǖǘǚǜ" }
+                { 'v', "üǖǘǚǜ" },
+                { 'ü', "üǖǘǚǜ" }
             };
 
             if (vowelToMark != '\0' && toneMarks.ContainsKey(vowelToMark))
@@ -295,7 +296,7 @@ namespace ChinesePinyinConverter.ViewModels
                 char c = pinyin[i];
                 if ("aeiouvü".Contains(c))
                 {
-                    return c == 'ü' ? 'v' : c;
+                    return c;
                 }
             }
             

@@ -355,7 +355,7 @@ namespace ChinesePinyinConverter.ViewModels
                         for (int i = 0; i < lines.Length; i++)
                         {
                             // 添加当前行文本
-                            run.AppendChild(new DocumentFormat.OpenXml.Wordprocessing.Text(lines[i]));
+                            run.AppendChild(new DocumentFormat.OpenXml.Wordprocessing.Text(lines[i]) { Space = SpaceProcessingModeValues.Preserve });
                             
                             // 如果不是最后一行，添加换行符
                             if (i < lines.Length - 1)
@@ -500,8 +500,9 @@ namespace ChinesePinyinConverter.ViewModels
             var run = paragraph.AppendChild(new Run());
             // Text is appended first and RunProperties prepended afterwards, because rPr must be
             // the run's first child. FontSize values are half-points: 20 is 10 pt for pinyin and
-            // 28 is 14 pt for characters.
-            run.AppendChild(new DocumentFormat.OpenXml.Wordprocessing.Text(text));
+            // 28 is 14 pt for characters. Whitespace is preserved, so the tabs at the edges of a
+            // run split by a highlight keep the columns aligned.
+            run.AppendChild(new DocumentFormat.OpenXml.Wordprocessing.Text(text) { Space = SpaceProcessingModeValues.Preserve });
             
             // 设置字体属性
             var runProperties = run.PrependChild(new RunProperties());
@@ -519,7 +520,8 @@ namespace ChinesePinyinConverter.ViewModels
             }
             
             // 设置字体名称
-            runProperties.AppendChild(new RunFonts() 
+            // rFonts comes before sz in the schema's order of run properties, so it is prepended.
+            runProperties.PrependChild(new RunFonts() 
             { 
                 Ascii = "微软雅黑",
                 EastAsia = "微软雅黑" 

@@ -73,7 +73,7 @@ namespace ChinesePinyinConverter.ViewModels
                                 highlightStart = j + 2; // 跳过@@
                                 j++; // 跳过下一个@
                             }
-                            else if (line[j] == '#' && j + 1 < line.Length && line[j + 1] == '#')
+                            else if (isHighlighting && line[j] == '#' && j + 1 < line.Length && line[j + 1] == '#')
                             {
                                 isHighlighting = false;
                                 string highlightedText = line.Substring(highlightStart, j - highlightStart);
@@ -90,6 +90,8 @@ namespace ChinesePinyinConverter.ViewModels
                                 newInlines.Add(new Run(line[j].ToString()));
                             }
                         }
+                        // An unclosed @@ keeps the rest of the line, marker included, as plain text.
+                        if (isHighlighting) newInlines.Add(new Run(line.Substring(highlightStart - 2)));
 
                         if (newInlines.Count > 0)
                         {
@@ -119,7 +121,7 @@ namespace ChinesePinyinConverter.ViewModels
                                 highlightStart = j + 2; // 跳过@@
                                 j++; // 跳过下一个@
                             }
-                            else if (line[j] == '#' && j + 1 < line.Length && line[j + 1] == '#')
+                            else if (isHighlighting && line[j] == '#' && j + 1 < line.Length && line[j + 1] == '#')
                             {
                                 isHighlighting = false;
                                 string highlightedText = line.Substring(highlightStart, j - highlightStart);
@@ -135,6 +137,8 @@ namespace ChinesePinyinConverter.ViewModels
                                 newInlines.Add(new Run(line[j].ToString()));
                             }
                         }
+                        // An unclosed @@ keeps the rest of the line, marker included, as plain text.
+                        if (isHighlighting) newInlines.Add(new Run(line.Substring(highlightStart - 2)));
 
                         if (newInlines.Count > 0)
                         {
