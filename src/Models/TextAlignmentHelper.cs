@@ -308,12 +308,12 @@ namespace ChinesePinyinConverter.Models
                 }
 
                 // 第一内容行
-                var charLine = new StringBuilder();
-                charLine.Append(VERTICAL);
+                var firstRow = new StringBuilder();
+                firstRow.Append(VERTICAL);
 
                 // 第二内容行
-                var pinyinLine = new StringBuilder();
-                pinyinLine.Append(VERTICAL);
+                var secondRow = new StringBuilder();
+                secondRow.Append(VERTICAL);
 
                 // There is one cell per UTF-16 code unit, spaces and punctuation included, and a
                 // line is never wrapped. Pinyin longer than the cell is cut by CenterText. Any
@@ -325,24 +325,24 @@ namespace ChinesePinyinConverter.Models
                     var charCell = CenterText(ch.ToString(), contentLength);
                     
                     // 显示顺序由方式决定
-                    string firstLine = isTextAbove ? charCell : pinyinCell;
-                    string secondLine = isTextAbove ? pinyinCell : charCell;
+                    string firstCell = isTextAbove ? charCell : pinyinCell;
+                    string secondCell = isTextAbove ? pinyinCell : charCell;
                     
                     // 组合行内容，明确添加分隔符
-                    charLine.Append(firstLine);
-                    charLine.Append(VERTICAL);
+                    firstRow.Append(firstCell);
+                    firstRow.Append(VERTICAL);
                     
-                    pinyinLine.Append(secondLine);
-                    pinyinLine.Append(VERTICAL);
+                    secondRow.Append(secondCell);
+                    secondRow.Append(VERTICAL);
                 }
 
                 // 中间边框
-                var bottomBorder = new StringBuilder();
-                bottomBorder.Append(CORNER);
+                var middleBorder = new StringBuilder();
+                middleBorder.Append(CORNER);
                 for (int i = 0; i < totalLength; i++)
                 {
-                    bottomBorder.Append(new string(HORIZONTAL, contentLength));
-                    bottomBorder.Append(CORNER);
+                    middleBorder.Append(new string(HORIZONTAL, contentLength));
+                    middleBorder.Append(CORNER);
                 }
                 
                 // 额外添加一个下边框，确保每个网格单元格都有完整边框
@@ -357,9 +357,9 @@ namespace ChinesePinyinConverter.Models
                 // Each input line becomes five rows: border, first row, border, second row,
                 // border. All three borders are identical.
                 gridText.AppendLine(topBorder.ToString());
-                gridText.AppendLine(charLine.ToString());
-                gridText.AppendLine(bottomBorder.ToString());
-                gridText.AppendLine(pinyinLine.ToString());
+                gridText.AppendLine(firstRow.ToString());
+                gridText.AppendLine(middleBorder.ToString());
+                gridText.AppendLine(secondRow.ToString());
                 gridText.AppendLine(extraBorder.ToString());
             }
 

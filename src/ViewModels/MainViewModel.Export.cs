@@ -134,45 +134,43 @@ namespace ChinesePinyinConverter.ViewModels
                     break;
                 
                 // 根据格式确定哪一行是拼音，哪一行是表意文字
-                string topLine, bottomLine;
-                // Lines come in pairs, and a trailing unpaired line is skipped. In both layouts
-                // topLine ends up holding the pinyin and bottomLine the characters, whatever their
-                // names suggest.
+                string pinyinLine, charLine;
+                // Lines come in pairs, and a trailing unpaired line is skipped.
                 if (outputFormat == "文字在上")
                 {
-                    topLine = lines[i + 1]; // 拼音行
-                    bottomLine = lines[i];  // 表意文字行
+                    pinyinLine = lines[i + 1]; // 拼音行
+                    charLine = lines[i];  // 表意文字行
                 }
                 else // "文字在下"
                 {
-                    topLine = lines[i];     // 拼音行
-                    bottomLine = lines[i + 1]; // 表意文字行
+                    pinyinLine = lines[i];     // 拼音行
+                    charLine = lines[i + 1]; // 表意文字行
                 }
                 
                 // 将当前对处理为一组，列应保持对齐
-                string[] topChars = topLine.Split(new[] { '\t' }, StringSplitOptions.None);
+                string[] pinyinCells = pinyinLine.Split(new[] { '\t' }, StringSplitOptions.None);
                 // Cells are tab-separated, and both rows are built cell for cell. Empty cells, such
                 // as the pinyin of punctuation, are kept so each pinyin stays under its character.
-                string[] bottomChars = bottomLine.Split(new[] { '\t' }, StringSplitOptions.None);
+                string[] charCells = charLine.Split(new[] { '\t' }, StringSplitOptions.None);
                 
                 // 确保列数匹配
-                int columns = Math.Min(topChars.Length, bottomChars.Length);
+                int columns = Math.Min(pinyinCells.Length, charCells.Length);
                 
                 // 创建横向相邻的列，而不是合并的行
                 for (int j = 0; j < columns; j++)
                 {
-                    int previewColumn = j + 1;
+                    int cellColumn = j + 1;
                     
                     // 提取字符，并处理可能的高亮标记
-                    string topChar = topChars[j];
+                    string pinyin = pinyinCells[j];
                     // Only a cell wrapped in markers as a whole counts as highlighted.
                     // Substring(2, Length - 4) strips both ends, e.g. "@@hǎo,hào##" becomes
                     // "hǎo,hào".
-                    bool hasHighlight = topChar.StartsWith("@@") && topChar.EndsWith("##");
+                    bool hasHighlight = pinyin.StartsWith("@@") && pinyin.EndsWith("##");
                     
                     if (hasHighlight)
                     {
-                        topChar = topChar.Substring(2, topChar.Length - 4);
+                        pinyin = pinyin.Substring(2, pinyin.Length - 4);
                     }
                     
                     // 确保行高和列宽设置合理
@@ -182,19 +180,19 @@ namespace ChinesePinyinConverter.ViewModels
                         // same values each time.
                         worksheet.Row(startRow).Height = 16;      // 汉字行较大
                         worksheet.Row(startRow + 1).Height = 12;  // 拼音行较小
-                        worksheet.Column(previewColumn).Width = columnWidth; // 设置列宽
+                        worksheet.Column(cellColumn).Width = columnWidth; // 设置列宽
                         
                         // 添加文字在上的格式 - 源格式
-                        var topCell = worksheet.Cells[startRow, previewColumn];
+                        var topCell = worksheet.Cells[startRow, cellColumn];
                         // Characters go in the upper row and pinyin in the lower row. The
                         // highlight fill goes on the pinyin cell.
-                        topCell.Value = bottomChars[j]; // 表意文字在上方
+                        topCell.Value = charCells[j]; // 表意文字在上方
                         topCell.Style.VerticalAlignment = ExcelVerticalAlignment.Center;
                         topCell.Style.HorizontalAlignment = ExcelHorizontalAlignment.Center; // 始终保持居中
                         topCell.Style.Font.Size = 16; 
                         
-                        var bottomCell = worksheet.Cells[startRow + 1, previewColumn];
-                        bottomCell.Value = topChar; // 拼音在下方
+                        var bottomCell = worksheet.Cells[startRow + 1, cellColumn];
+                        bottomCell.Value = pinyin; // 拼音在下方
                         bottomCell.Style.VerticalAlignment = ExcelVerticalAlignment.Center;
                         bottomCell.Style.HorizontalAlignment = ExcelHorizontalAlignment.Center; // 始终保持居中
                         bottomCell.Style.Font.Size = 10; 
@@ -214,12 +212,12 @@ namespace ChinesePinyinConverter.ViewModels
                     {
                         worksheet.Row(startRow).Height = 12;      // 拼音行较小
                         worksheet.Row(startRow + 1).Height = 16;  // 汉字行较大
-                        worksheet.Column(previewColumn).Width = columnWidth; // 设置列宽
+                        worksheet.Column(cellColumn).Width = columnWidth; // 设置列宽
                         
                         // 添加文字在下的格式 - 源格式
-                        var topCell = worksheet.Cells[startRow, previewColumn];
+                        var topCell = worksheet.Cells[startRow, cellColumn];
                         // Mirror of the branch above: pinyin in the upper row, characters below.
-                        topCell.Value = topChar; // 拼音在上方
+                        topCell.Value = pinyin; // 拼音在上方
                         topCell.Style.VerticalAlignment = ExcelVerticalAlignment.Center;
                         topCell.Style.HorizontalAlignment = ExcelHorizontalAlignment.Center; // 始终保持居中
                         topCell.Style.Font.Size = 10; 
@@ -231,8 +229,8 @@ namespace ChinesePinyinConverter.ViewModels
                             topCell.Style.Fill.BackgroundColor.SetColor(System.Drawing.Color.Yellow);
                         }
                         
-                        var bottomCell = worksheet.Cells[startRow + 1, previewColumn];
-                        bottomCell.Value = bottomChars[j]; // 表意文字在下方
+                        var bottomCell = worksheet.Cells[startRow + 1, cellColumn];
+                        bottomCell.Value = charCells[j]; // 表意文字在下方
                         bottomCell.Style.VerticalAlignment = ExcelVerticalAlignment.Center;
                         bottomCell.Style.HorizontalAlignment = ExcelHorizontalAlignment.Center; // 始终保持居中
                         bottomCell.Style.Font.Size = 16; 
