@@ -84,7 +84,7 @@ namespace ChinesePinyinConverter.Models
                     cached = new string(' ', count);
                     _spaceCache[count] = cached;
                 }
-                return cached ?? string.Empty;
+                return cached;
             }
         }
         
@@ -397,7 +397,7 @@ namespace ChinesePinyinConverter.Models
                 return pinyin ?? string.Empty;
 
             // 计算汉字的宽度（单位：字符位）
-            double hanziWidth = hanzi.Length * widthRatio * 1.0;
+            double hanziWidth = hanzi.Length * widthRatio;
             
             // 计算拼音的基础宽度（字符数）
             double basePinyinWidth = 0;

@@ -24,7 +24,7 @@ namespace ChinesePinyinConverter.ViewModels
                 return;
             }
 
-            string result = "";
+            string result;
             
             // 根据转换模式决定转换方式
             if (SelectedConvertMode == "声调数字")
@@ -54,7 +54,7 @@ namespace ChinesePinyinConverter.ViewModels
 
         private string GetFormattedPinyin(bool withTone)
         {
-            string result = "";
+            string result;
             // Separator is passed on only in the standard layout. The aligned layouts read
             // FirstLetterCase inside GetPinyinForChar.
             bool isFirstLetter = SelectedConvertMode == "首字母";
@@ -128,7 +128,7 @@ namespace ChinesePinyinConverter.ViewModels
             // 尝试从缓存获取
             if (_pinyinCache.TryGetValue(cacheKey, out string? cachedResult))
             {
-                return cachedResult ?? string.Empty;
+                return cachedResult;
             }
             
             if (!IsChineseChar(ch))
@@ -222,7 +222,7 @@ namespace ChinesePinyinConverter.ViewModels
                         }
                         else
                         {
-                            pinyin = _pinyinConverter.RemoveTone(pinyin) ?? string.Empty;
+                            pinyin = _pinyinConverter.RemoveTone(pinyin);
                         }
                         result = pinyin;
                     }
