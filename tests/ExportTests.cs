@@ -64,7 +64,7 @@ namespace ChinesePinyinConverter.Tests
         [InlineData("文字在下", 2, 1)]
         public void ExcelAlignedLayoutsKeepPinyinUnderItsCharacter(string format, int characterRow, int pinyinRow)
         {
-            // ExportToExcel builds the same aligned text as OutputText in 带声调 mode
+            // ExportToExcel passes OutputText
             var viewModel = Converted("你好！世界", format: format, polyphone: true);
 
             var worksheet = ExportToWorksheet(viewModel, "ExportAlignedTextToExcel", viewModel.OutputText, format);

@@ -19,9 +19,8 @@ namespace ChinesePinyinConverter.ViewModels
         #region 导出功能
 
         /// <summary>
-        /// Aligned layouts are rebuilt from the trimmed input, while the other layouts export the
-        /// current OutputText. The workbook is built before the save dialog opens, so cancelling
-        /// discards it.
+        /// Every layout exports the current OutputText, which the preview shows. The workbook is
+        /// built before the save dialog opens, so cancelling discards it.
         /// </summary>
         private void ExportToExcel()
         {
@@ -47,17 +46,7 @@ namespace ChinesePinyinConverter.ViewModels
                     if (SelectedOutputFormat == "文字在下" || SelectedOutputFormat == "文字在上")
                     {
                         // 对于对齐格式，使用更精确的单元格格式化
-                        bool withTone = SelectedConvertMode == "带声调" || SelectedConvertMode == "声调数字";
-                        string formattedText = FormatAlignedText(
-                            text, 
-                            withTone, 
-                            SupportPolyphone, 
-                            SelectedOutputFormat == "文字在上",
-                            SelectedConvertMode == "首字母"
-                        );
-                        if (SelectedConvertMode == "声调数字") formattedText = ConvertToneMarksToNumbers(formattedText);
-                        
-                        ExportAlignedTextToExcel(worksheet, formattedText, SelectedOutputFormat);
+                        ExportAlignedTextToExcel(worksheet, OutputText, SelectedOutputFormat);
                     }
                     else
                     {
@@ -377,8 +366,7 @@ namespace ChinesePinyinConverter.ViewModels
         /// </summary>
         public void ExportAlignedTextToWord(string filePath, string originalText)
         {
-            // Builds its own aligned text from the trimmed input instead of reusing OutputText,
-            // with one paragraph per line.
+            // Exports the aligned OutputText that the preview shows, with one paragraph per line.
             using (WordprocessingDocument doc = WordprocessingDocument.Create(filePath, WordprocessingDocumentType.Document))
             {
                 // 添加主文档部分
@@ -392,15 +380,10 @@ namespace ChinesePinyinConverter.ViewModels
                 mainPart.Document.Save();
                 
                 // 确定当前状态下的拼音类型
-                bool withTone = SelectedConvertMode == "带声调" || SelectedConvertMode == "声调数字";
                 bool isTextAbove = SelectedOutputFormat == "文字在上";
-                
-                // 创建格式化后的文本
-                string formattedText = FormatAlignedText(originalText, withTone, SupportPolyphone, isTextAbove, SelectedConvertMode == "首字母");
-                if (SelectedConvertMode == "声调数字") formattedText = ConvertToneMarksToNumbers(formattedText);
 
                 // 将格式化后的文本分割为行
-                string[] lines = formattedText.Split(new[] { Environment.NewLine }, StringSplitOptions.None);
+                string[] lines = OutputText.Split(new[] { Environment.NewLine }, StringSplitOptions.None);
                 
                 // 直接创建段落并添加文本内容
                 for (int lineIdx = 0; lineIdx < lines.Length; lineIdx++)
