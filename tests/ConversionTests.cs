@@ -106,16 +106,10 @@ namespace ChinesePinyinConverter.Tests
         }
 
         [Fact]
-        public void ToneNumbersFollowThePlainLetter()
+        public void ToneNumbersFollowThePlacedMark()
         {
-            Assert.Equal("ni3 ha3o", Converted("你好", "声调数字").OutputText);
-        }
-
-        [Fact]
-        public void TonePlacementRule()
-        {
-            // iu, ui, iong, ou, üe
-            Assert.Equal("liu4 gui4 xio2ng zo3u lve4", Converted("六贵熊走略", "声调数字").OutputText);
+            // a, iu, ui, iong, ou, üe
+            Assert.Equal("ha3o liu4 gui4 xio2ng zo3u lve4", Converted("好六贵熊走略", "声调数字").OutputText);
         }
 
         [Fact]
